@@ -1,0 +1,9 @@
+using Godot;
+using Array = Godot.Collections.Array;
+
+namespace Quavelia.PoniesVsZebras.Game.Ponies;
+
+public partial class ProtectionPony : PonyInstance
+{
+	
+}
