@@ -1,21 +1,25 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Quavelia.PoniesVsZebras.Tools
 {
     public class OrderedEvent<T>
     {
-        public Dictionary<int, Action<T>> callbacks;
+        public Dictionary<int, Action<T>> callbacks = new Dictionary<int, Action<T>>();
         public bool cancelled;
 
         public void Subscribe(Action<T> callback, int order = -1)
         {
-
+            if (order == -1)
+                order = callbacks.Count == 0 ? 0 : callbacks.Keys.Max() + 1;
+            callbacks[order] = callback;
         }
 
         public void Unsubscribe(Action<T> callback)
         {
-
+            foreach (var pair in callbacks.Where(pair => pair.Value == callback).ToList())
+                callbacks.Remove(pair.Key);
         }
 
         public void UnsubscribeAll()
