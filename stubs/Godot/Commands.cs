@@ -91,7 +91,7 @@ namespace Godot
             {
                 line += $" at {canvas.GlobalPositionInternal}";
                 var white = new Color(1, 1, 1);
-                if (node is Label or Button) line += $" \"{node.Get("Text")}\"";
+                if (node is Label or Button && (string)node.Get("Text") != "") line += $" \"{node.Get("Text")}\"";
                 if (canvas.Modulate != white) line += $" tint {canvas.Modulate}";
                 if (canvas.SelfModulate != white) line += $" self-tint {canvas.SelfModulate}";
                 if (canvas.scale != Vector2.One) line += $" scale {canvas.scale}";

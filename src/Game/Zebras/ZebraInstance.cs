@@ -17,6 +17,8 @@ namespace Quavelia.PoniesVsZebras.Game.Zebras
 		public override void _Ready()
 		{
 			anim.Pause();
+			AreaEntered += LaneProtectorCollision;
+			BodyEntered += LaneProtectorCollision;
 		}
 
 		public virtual void TryActionOnPony(float delta)
