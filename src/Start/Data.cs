@@ -43,9 +43,9 @@ public static class Data
 		selection.Set("maxPoniesSelected", 5);
 		Resource(selection, PonySelection);
 
-		var level1 = Level("Meadow", "The zebras are coming", Wave(false, 2, 3, 1), Wave(true, 3, 4, 2));
+		var level1 = Level("Meadow", "The zebras are coming", Wave(false, 2, 3, 1), Wave(true, 3, 4, 2), Wave(false, 2, 3, 1));
 		level1.UnlocksOnWin = new[] { GD.Load<PonyData>(Pony("KillOnTouchPony")) };
-		var level2 = Level("Orchard", "A dazzle in the apple trees", Wave(false, 3, 4, 1), Wave(true, 4, 5, 2));
+		var level2 = Level("Orchard", "A dazzle in the apple trees", Wave(false, 3, 4, 1), Wave(true, 4, 5, 2), Wave(false, 3, 4, 2));
 		level2.UnlocksOnWin = new PonyData[] { };
 		Resource(level1, "res://Data/Levels/Level1.tres");
 		Resource(level2, "res://Data/Levels/Level2.tres");
