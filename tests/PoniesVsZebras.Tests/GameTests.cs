@@ -181,6 +181,173 @@ public class GameTests
 		Assert.NotSame(texture, flag.Texture);
 		Assert.Equal(2, game.State.WaveCount);
 	}
+
+	[Fact]
+	public void EveryPonyKindDealsWithTheZebrasOfItsLane()
+	{
+		using var game = new Game();
+		game.StartLevel(1, 2, 3, 4, 5);
+		game.Love.Deposit(1000);
+		// Until every card is off its cooldown.
+		game.Do("wait 11");
+		game.Drag(Game.Card(0), Game.Cell(1, 0));
+		game.Drag(Game.Card(1), Game.Cell(1, 1));
+		game.Drag(Game.Card(3), Game.Cell(1, 3));
+		game.Drag(Game.Card(4), Game.Cell(5, 4));
+		var shot = game.Zebra(Scenes.Zebra, Game.Cell(6, 0));
+		var kicked = game.Zebra(Scenes.Zebra, Game.Cell(3, 1));
+		var squashed = game.Zebra(Scenes.Zebra, Game.Cell(4, 3));
+		var eating = game.Zebra(Scenes.Zebra, Game.Cell(7, 4));
+		var blown = game.Zebra(Scenes.Zebra, Game.Cell(8, 2));
+		game.Drag(Game.Card(2), Game.Cell(7, 2));
+
+		// The kick is tried every frame until a zebra is in reach (1.7 s), then lands 1.2 s later.
+		game.Do("wait 2.3");
+		Assert.True(GodotObject.IsInstanceValid(kicked));
+		Assert.False(GodotObject.IsInstanceValid(blown));
+		game.Do("wait 0.7");
+		Assert.False(GodotObject.IsInstanceValid(kicked));
+		Assert.True(shot.Health < 5);
+		Assert.Empty(game.All<ExplosivePony>());
+
+		game.Do("wait 3");
+		Assert.False(GodotObject.IsInstanceValid(squashed));
+		Assert.Empty(game.All<SquashPony>());
+
+		game.Do("wait 2");
+		var wall = game.Find<ProtectionPony>();
+		var stoppedAt = eating.Position;
+		game.Do("wait 1");
+		Assert.Equal(stoppedAt, eating.Position);
+		Assert.True(wall.Health < 60);
+
+		game.Do("wait 5");
+		Assert.False(GodotObject.IsInstanceValid(shot));
+		Assert.Single(game.All<MissilePony>());
+	}
+
+	[Fact]
+	public void ZebrasBlowUpAndSetOffLaneProtectorsAndRunningPoniesKillThem()
+	{
+		using var game = new Game();
+		var selection = GD.Load<PonySelectionData>(Data.PonySelection);
+		selection.unlockedPonies.Add(GD.Load<PonyData>(Data.Pony("KillOnTouchPony")));
+		game.StartLevel(6, 0);
+		game.Love.Deposit(100);
+		game.Do("wait 5");
+		game.Drag(Game.Card(0), Game.Cell(0, 0));
+		game.Drag(Game.Card(1), Game.Cell(1, 1));
+		var touched = game.Zebra(Scenes.Zebra, Game.Cell(5, 0));
+		var bomber = game.Zebra(Scenes.ExplosiveZebra, Game.Cell(3, 1));
+		var first = game.Zebra(Scenes.Zebra, Game.Cell(0, 3));
+		var second = game.Zebra(Scenes.Zebra, Game.Cell(4, 3));
+		var protector = game.All<LaneProtectorPony>()[3];
+
+		game.Do("wait 3");
+		Assert.False(GodotObject.IsInstanceValid(first));
+		Assert.Equal(1, game.State.PonyProtectorUsed);
+		game.Do("wait 2.5");
+		Assert.False(GodotObject.IsInstanceValid(touched));
+		Assert.Single(game.All<KillOnTouchPony>());
+
+		game.Do("wait 2.5");
+		Assert.False(GodotObject.IsInstanceValid(second));
+		Assert.True(protector.Position.X > 500);
+		Assert.False(GodotObject.IsInstanceValid(bomber));
+		Assert.Empty(game.All<LovePony>());
+	}
+
+	[Fact]
+	public void AZebraPastTheLeftEdgeEndsTheGameWhichRestartsOrGoesToTheMenu()
+	{
+		using var game = new Game();
+		game.StartLevel();
+		game.Zebra(Scenes.Zebra, new Vector2(10, 150));
+		game.Do("wait 1");
+		Assert.True(game.Find<GameOverUI>().Visible);
+		Assert.Equal(Vector2.One, game.Find<Control>("GameOverPanel").Scale);
+
+		game.Do("click Retry\nwait 0.1");
+		Assert.False(game.Find<GameOverUI>().Visible);
+		Assert.False(LevelState.GameOver);
+		Assert.True(game.Find<Label>("LevelLabel").Visible);
+
+		game.Do("wait 12");
+		game.Zebra(Scenes.Zebra, new Vector2(10, 150));
+		game.Do("wait 1\nclick GameOverMainMenu");
+		Assert.IsType<MainMenuUI>(game.Tree.CurrentScene);
+	}
+
+	[Fact]
+	public void WinningShowsTheUnlocksAndTheLastLevelWinsTheGame()
+	{
+		using var game = new Game();
+		var selection = GD.Load<PonySelectionData>(Data.PonySelection);
+		var unlock = GD.Load<PonyData>(Data.Pony("KillOnTouchPony"));
+		game.StartLevel();
+		WinWhileDefendersKillEveryZebra(game);
+		Assert.Equal("LEVEL WON", game.Find<Label>("WonText").Text);
+		Assert.Same(unlock.UiImage, game.Find<TextureRect>("Unlock1").Texture);
+		Assert.Contains(unlock, selection.unlockedPonies);
+
+		game.Do("click NextLevel\nwait 2.1");
+		Assert.Equal("Level: Orchard\nA dazzle in the apple trees", game.Find<Label>("LevelLabel").Text);
+		game.Do("wait 5.4");
+		Assert.Equal(7, game.Find<PonySelectionUI>().GetChildren<PlacePonyCardUI>().Count);
+		game.Do("click Submit\nwait 5");
+		WinWhileDefendersKillEveryZebra(game);
+		Assert.Equal("GAME WON", game.Find<Label>("WonText").Text);
+		Assert.False(game.Find<Button>("NextLevel").Visible);
+		Assert.False(game.Find<Control>("Unlocks").Visible);
+	}
+
+	private static void WinWhileDefendersKillEveryZebra(Game game)
+	{
+		for (int i = 0; i < 200 && !game.Find<GameWonUI>().Visible; i++)
+		{
+			Assert.False(game.Find<GameWonUI>().Visible);
+			game.Do("wait 1");
+			foreach (var zebra in game.All<ZebraInstance>().Where(z => !z.disabled)) zebra.Death();
+		}
+		Assert.True(game.Find<GameWonUI>().Visible);
+	}
+
+	[Fact]
+	public void EscapeOrEnterPausesTimeAndMusicAndThePauseMenuWorks()
+	{
+		using (var game = new Game())
+		{
+			game.StartLevel();
+			var music = game.Find<AudioStreamPlayer>("Music");
+			game.Do("key Escape\nwait 0.1\nkeyup Escape");
+			Assert.True(game.Find<PauseMenu>().Visible);
+			Assert.Equal(0, Engine.TimeScale);
+			Assert.False(music.Playing);
+			float time = PonySelectionData.Instance.ScaledPlacementTime, at = music.GetPlaybackPosition();
+			game.Do("wait 1");
+			Assert.Equal(time, PonySelectionData.Instance.ScaledPlacementTime);
+
+			game.Do("key Enter\nwait 0.1\nkeyup Enter\nwait 0.1");
+			Assert.False(game.Find<PauseMenu>().Visible);
+			Assert.Equal(1, Engine.TimeScale);
+			Assert.True(music.Playing && music.GetPlaybackPosition() > at);
+
+			game.Do("key Escape\nwait 0.1\nkeyup Escape\nclick Resume");
+			Assert.False(game.Find<PauseMenu>().Visible);
+			game.Do("key Escape\nwait 0.1\nkeyup Escape\nclick Restart");
+			Assert.NotSame(music, game.Find<AudioStreamPlayer>("Music"));
+			Assert.Equal(1, Engine.TimeScale);
+			game.Do("key Escape\nwait 0.1\nkeyup Escape\nclick PauseMainMenu");
+			Assert.IsType<MainMenuUI>(game.Tree.CurrentScene);
+			game.Do("click Start\nwait 2.1\nkey Escape\nwait 0.1\nkeyup Escape\nclick PauseQuit");
+			Assert.True(game.Tree.HasQuit);
+		}
+		using (var game = new Game())
+		{
+			game.Do("click Start\nwait 2.1\nkey Shift\nkey Escape\nwait 0.1");
+			Assert.True(game.Tree.HasQuit);
+		}
+	}
 }
 
 static class NodeExtensions
