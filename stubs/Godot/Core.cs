@@ -64,14 +64,11 @@ namespace Godot
         public static Variant From<T>(in T from) => new Variant { obj = from };
 
         public Vector2 AsVector2() => (Vector2)obj;
-        public float AsSingle() => System.Convert.ToSingle(obj);
-        public GodotObject AsGodotObject() => (GodotObject)obj;
 
         public static implicit operator Variant(bool from) => From(from);
         public static implicit operator Variant(int from) => From(from);
         public static implicit operator Variant(uint from) => From(from);
         public static implicit operator Variant(float from) => From(from);
-        public static implicit operator Variant(double from) => From(from);
         public static implicit operator Variant(string from) => From(from);
         public static implicit operator Variant(Vector2 from) => From(from);
         public static implicit operator Variant(Vector2I from) => From(from);

@@ -14,8 +14,6 @@ namespace Godot
         public static Vector2 Zero => new Vector2(0, 0);
         public static Vector2 One => new Vector2(1, 1);
         public static Vector2 Up => new Vector2(0, -1);
-        public static Vector2 Down => new Vector2(0, 1);
-        public static Vector2 Left => new Vector2(-1, 0);
         public static Vector2 Right => new Vector2(1, 0);
 
         public float Length() => MathF.Sqrt(X * X + Y * Y);

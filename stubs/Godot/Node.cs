@@ -123,9 +123,7 @@ namespace Godot
         public Vector2I Size { get; set; } = new Vector2I(1152, 648);
     }
 
-    public partial class MainLoop : GodotObject { }
-
-    public partial class SceneTree : MainLoop
+    public partial class SceneTree : GodotObject
     {
         /// <summary>The running tree; input, frees, tweens and deferred sets go to it.</summary>
         internal static SceneTree Instance;

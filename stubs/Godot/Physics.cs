@@ -38,9 +38,7 @@ namespace Godot
             children.OfType<CollisionShape2D>().Where(s => s.Shape != null).Select(s => s.Rect).ToList();
     }
 
-    public partial class PhysicsBody2D : CollisionObject2D { }
-
-    public partial class StaticBody2D : PhysicsBody2D { }
+    public partial class StaticBody2D : CollisionObject2D { }
 
     public partial class Area2D : CollisionObject2D
     {

@@ -88,14 +88,10 @@ namespace Godot
 
     public partial class AudioStreamPlaybackPolyphonic : AudioStreamPlayback
     {
-        /// <summary>The streams started on this playback, in order.</summary>
-        public List<AudioStream> Played { get; } = new List<AudioStream>();
+        private long streams;
 
-        public long PlayStream(AudioStream stream, float fromOffset = 0, float volumeDb = 0, float pitchScale = 1f)
-        {
-            Played.Add(stream);
-            return Played.Count;
-        }
+        /// <summary>Returns the id of the stream started.</summary>
+        public long PlayStream(AudioStream stream, float fromOffset = 0, float volumeDb = 0, float pitchScale = 1f) => ++streams;
     }
 
     /// <summary>What a player keeps: its stream, whether it plays and where.</summary>
