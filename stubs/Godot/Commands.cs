@@ -91,7 +91,8 @@ namespace Godot
             {
                 line += $" at {canvas.GlobalPositionInternal}";
                 var white = new Color(1, 1, 1);
-                if (node is Label or Button && (string)node.Get("Text") != "") line += $" \"{node.Get("Text")}\"";
+                string text = node switch { Label l => l.Text, Button b => b.Text, _ => "" };
+                if (text != "") line += $" \"{text}\"";
                 if (canvas.Modulate != white) line += $" tint {canvas.Modulate}";
                 if (canvas.SelfModulate != white) line += $" self-tint {canvas.SelfModulate}";
                 if (canvas.scale != Vector2.One) line += $" scale {canvas.scale}";
