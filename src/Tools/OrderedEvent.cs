@@ -14,6 +14,7 @@ namespace Quavelia.PoniesVsZebras.Tools
             if (order == -1)
                 order = callbacks.Count == 0 ? 0 : callbacks.Keys.Max() + 1;
             callbacks[order] = callback;
+            callbacks = callbacks.OrderBy(pair => pair.Key).ToDictionary(pair => pair.Key, pair => pair.Value);
         }
 
         public void Unsubscribe(Action<T> callback)

@@ -60,6 +60,19 @@ public class ToolsTests
 		evt.Unsubscribe(second);
 		evt.Invoke(2);
 		Assert.Equal(new[] { "first 2", "third" }, calls);
+
+		// Orders given out of sequence, and a default order after an Unsubscribe, still run ascending.
+		calls.Clear();
+		var sorted = new OrderedEvent<int>();
+		System.Action<int> b = v => calls.Add("b");
+		sorted.Subscribe(v => calls.Add("a"), 5);
+		sorted.Subscribe(b, 1);
+		sorted.Invoke(3);
+		sorted.Subscribe(v => calls.Add("c"));
+		sorted.Unsubscribe(b);
+		sorted.Subscribe(v => calls.Add("d"));
+		sorted.Invoke(4);
+		Assert.Equal(new[] { "b", "a", "a", "c", "d" }, calls);
 	}
 
 	[Fact]
