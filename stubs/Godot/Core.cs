@@ -20,7 +20,7 @@ namespace Godot
         public void Set(StringName property, Variant value)
         {
             string name = property.ToString();
-            string pascal = string.Concat(Array.ConvertAll(name.Split('_'), p => p.Length == 0 ? p : char.ToUpperInvariant(p[0]) + p.Substring(1)));
+            string pascal = PascalName(name);
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
             for (Type type = GetType(); type != null; type = type.BaseType)
             {
@@ -43,6 +43,10 @@ namespace Godot
 
         public void SetDeferred(StringName property, Variant value) =>
             SceneTree.Instance.deferred.Add(() => Set(property, value));
+
+        /// <summary>The C# name of an engine property: snake_case becomes PascalCase.</summary>
+        internal static string PascalName(string name) =>
+            string.Concat(Array.ConvertAll(name.Split('_'), p => p.Length == 0 ? p : char.ToUpperInvariant(p[0]) + p.Substring(1)));
 
         internal object Get(string csName) =>
             GetType().GetProperty(csName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(this);

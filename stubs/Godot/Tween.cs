@@ -112,7 +112,7 @@ namespace Godot
         internal PropertyTweener(GodotObject target, string property, object final, double duration)
         {
             this.target = target;
-            this.property = string.Concat(property.Split('_').Select(p => char.ToUpperInvariant(p[0]) + p.Substring(1)));
+            this.property = PascalName(property);
             this.final = final;
             this.duration = duration;
         }
