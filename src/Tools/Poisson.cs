@@ -6,7 +6,7 @@ namespace Quavelia.PoniesVsZebras.Tools
 {
     /// <summary>
     /// Spreads points at least minDistance apart over dimensions. It uses a grid whose cells have
-    /// side minDistance, and each cell stores the last sample placed in it.
+    /// side minDistance, and each cell holds at most one sample.
     /// </summary>
     public class Poisson
     {
@@ -95,7 +95,7 @@ namespace Quavelia.PoniesVsZebras.Tools
 
         /// <summary>
         /// Checks the 3x3 cells around the candidate and rejects it if any is out of bounds or
-        /// within minDistance. A zero vector marks an empty cell.
+        /// within minDistance, or if its own cell is taken. A zero vector marks an empty cell.
         /// </summary>
         public bool CheckGridAround(int xStart, int yStart, Vector2 sample)
         {
@@ -116,7 +116,7 @@ namespace Quavelia.PoniesVsZebras.Tools
 
                                 var distSqr = xDiff * xDiff + yDiff * yDiff;
                                 var distance = (float)Math.Sqrt(distSqr);
-                                if (distance <= minDistance)
+                                if (distance <= minDistance || (x == xStart && y == yStart))
                                     return false;
                             }
                         }
@@ -151,8 +151,8 @@ namespace Quavelia.PoniesVsZebras.Tools
 
             if (xIndex >= 0 && xIndex < dimensionX && yIndex >= 0 && yIndex < dimensionY)
             {
-                // A later sample in the same cell replaces this one in the grid but stays in
-                // samples.
+                // The cell is empty: CheckGridAround rejects a candidate whose cell is taken, since
+                // the cell's diagonal exceeds minDistance.
                 grid[xIndex, yIndex] = sample;
                 samples.Add(sample);
                 active.Add(sample);

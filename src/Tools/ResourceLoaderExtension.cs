@@ -1,4 +1,3 @@
-using System.IO;
 using System.Collections.Generic;
 using Godot;
 
@@ -10,16 +9,17 @@ namespace Quavelia.PoniesVsZebras.Tools
         {
             List<T> resources = new List<T>();
 
-            string directory = $"{Directory.GetCurrentDirectory()}/{folder}";
+            string directory = $"res://{folder}";
 
-            if (!Directory.Exists(directory))
+            if (!DirAccess.DirExistsAbsolute(directory))
             {
                 GD.PushWarning($"Directory to load from not found! '{folder}'");
                 return resources;
             }
 
-            // Reads only the top level, not subfolders.
-            string[] files = Directory.GetFiles(directory);
+            // Reads only the top level, not subfolders. Names are those before export, also in
+            // an exported build where the files are packed or remapped.
+            string[] files = ResourceLoader.ListDirectory(directory);
 
             if (files.Length == 0)
             {
@@ -27,12 +27,10 @@ namespace Quavelia.PoniesVsZebras.Tools
                 return resources;
             }
 
-            int cutoff = Directory.GetCurrentDirectory().Length + 1;
-
             for (int i = 0; i < files.Length; i++)
             {
                 string file = files[i];
-                string path = $"res://{file.Substring(cutoff)}";
+                string path = $"{directory}/{file}";
                 // Reuse returns an already cached instance. Files that do not load as T give null
                 // and are skipped.
                 var resource = ResourceLoader.Load<T>(path, null, ResourceLoader.CacheMode.Reuse);

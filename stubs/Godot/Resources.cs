@@ -30,6 +30,26 @@ namespace Godot
             GD.PrintErr($"Resource file not found: {path}");
             return null;
         }
+
+        /// <summary>The cached resources' names in the folder, and its subfolders ending in a slash.</summary>
+        public static string[] ListDirectory(string directoryPath)
+        {
+            var prefix = directoryPath.TrimEnd('/') + "/";
+            var names = new SortedSet<string>();
+            foreach (var path in cache.Keys)
+                if (path.StartsWith(prefix))
+                {
+                    var rest = path.Substring(prefix.Length);
+                    names.Add(rest.Contains('/') ? rest.Substring(0, rest.IndexOf('/') + 1) : rest);
+                }
+            return new List<string>(names).ToArray();
+        }
+    }
+
+    /// <summary>Folders under res:// are those that hold a cached resource.</summary>
+    public partial class DirAccess : RefCounted
+    {
+        public static bool DirExistsAbsolute(string path) => ResourceLoader.ListDirectory(path).Length > 0;
     }
 
     /// <summary>Built from the function that makes its node tree, since no scene file is parsed.</summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using Godot;
 using Quavelia.PoniesVsZebras.Tools;
 using Xunit;
@@ -48,6 +47,8 @@ public class ToolsTests
 	{
 		var calls = new List<string>();
 		var evt = new OrderedEvent<int>();
+		evt.UnsubscribeAll();
+		evt.Invoke(0);
 		System.Action<int> second = v => calls.Add("second " + v);
 		evt.Subscribe(v => calls.Add("first " + v));
 		evt.Subscribe(second);
@@ -78,7 +79,7 @@ public class ToolsTests
 	[Fact]
 	public void PoissonSamplesStayInsideAndTheGridKeepsThemApart()
 	{
-		var poisson = new Poisson { minDistance = 2, dimensions = new Vector2(10, 7) };
+		var poisson = new Poisson { minDistance = 2, sampleRetries = 100, dimensions = new Vector2(10, 7), seed = 1 };
 		var samples = poisson.SampleRegion();
 		Assert.Equal(new Vector2(5, 3.5f), samples[0]);
 		foreach (var sample in samples)
@@ -87,28 +88,23 @@ public class ToolsTests
 			Assert.InRange(sample.X, 0, 10);
 			Assert.InRange(sample.Y, 0, 6);
 		}
-		var kept = new List<Vector2>();
-		foreach (var cell in poisson.Grid)
-			if (cell != Vector2.Zero) kept.Add(cell);
-		Assert.True(kept.Count > 3);
-		foreach (var a in kept)
-			foreach (var b in kept)
+		Assert.True(samples.Count > 3);
+		foreach (var a in samples)
+			foreach (var b in samples)
 				if (a != b) Assert.True((a - b).Length() > 2);
 	}
 
 	[Fact]
 	public void ResourceLoaderExtensionLoadsTheFolderResourcesOfTheType()
 	{
+		// Registered under res:// only, as in an exported build, with no such folder on disk.
 		string folder = "LoaderTest";
-		Directory.CreateDirectory(folder);
-		foreach (var file in new[] { "a.tres", "b.tres", "c.txt" }) File.WriteAllText(Path.Combine(folder, file), "");
 		var a = new Texture2D();
 		a.TakeOverPath($"res://{folder}/a.tres");
 		new Resource().TakeOverPath($"res://{folder}/b.tres");
 
 		Assert.Equal(new[] { a }, ResourceLoaderExtension.LoadAllResourcesInFolder<Texture2D>(folder));
 		Assert.Empty(ResourceLoaderExtension.LoadAllResourcesInFolder<Texture2D>("NoSuchFolder"));
-		Directory.Delete(folder, true);
 	}
 
 	[Fact]
