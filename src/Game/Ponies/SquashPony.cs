@@ -7,7 +7,7 @@ namespace Quavelia.PoniesVsZebras.Game.Ponies;
 public partial class SquashPony : PonyInstance
 {
 	/// <summary>
-	/// Only areas that enter squashArea are crushed when the jump lands.
+	/// Only areas inside squashArea when the jump lands are crushed.
 	/// </summary>
 	[Export] private Area2D squashArea;
 	[Export] private Area2D detectionArea;
@@ -24,11 +24,17 @@ public partial class SquashPony : PonyInstance
 		// off straight after it.
 		detectionArea.AreaEntered += DetectionArea_AreaEntered;
 		squashArea.AreaEntered += SquashArea_AreaEntered;
+		squashArea.AreaExited += SquashArea_AreaExited;
 	}
 
 	void SquashArea_AreaEntered(Area2D area)
 	{
 		squashEntered.Add(area);
+	}
+
+	void SquashArea_AreaExited(Area2D area)
+	{
+		squashEntered.Remove(area);
 	}
 
 	void DetectionArea_AreaEntered(Area2D area)
@@ -66,7 +72,8 @@ public partial class SquashPony : PonyInstance
 	
 	void DoSquash()
 	{
-		// Entries are never removed, so freed areas are skipped by the IsInstanceValid check.
+		// Areas freed without firing AreaExited can still be in the list, so they are skipped by the
+		// IsInstanceValid check.
 		if (squashEntered.Count > 0)
 		{
 			for (int i = 0; i < squashEntered.Count; i++)

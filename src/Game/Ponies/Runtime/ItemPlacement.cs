@@ -42,7 +42,7 @@ public partial class ItemPlacement : Node2D
 		}
 		// The action fires on release, not press. The selection is then cleared, so each selection
 		// acts only once.
-		if (wasPressed && !pressed)
+		else if (wasPressed && !pressed)
 		{
 			if (selectionData.BulldozeMode)
 				TryBulldoze();
