@@ -88,8 +88,8 @@ namespace Quavelia.PoniesVsZebras.Game.Zebras
 		private WaveDefinition currentWave;
 		private Godot.Collections.Dictionary<ZebraData, int> currentSpawns;
 		private float timeBetweenSpawn = 0;
-		private int totalZombies = 0;
-		private int zombiesSpawnedInWave = 0;
+		private int totalZebras = 0;
+		private int zebrasSpawnedInWave = 0;
 		private float spawnTimer = 0;
 		private bool introductionDone = false;
 
@@ -208,12 +208,12 @@ namespace Quavelia.PoniesVsZebras.Game.Zebras
 
 			// reset timer for correct time calc
 			levelState.WaveTime = 0;
-			zombiesSpawnedInWave = 0;
+			zebrasSpawnedInWave = 0;
 
-			currentSpawns = currentWave.GetZebraCount(out totalZombies);
+			currentSpawns = currentWave.GetZebraCount(out totalZebras);
 			// Spreads the wave's zebras evenly over its duration, e.g. 60 seconds and 12 zebras
 			// gives one every 5 seconds.
-			timeBetweenSpawn = (float)currentWave.Duration / totalZombies;
+			timeBetweenSpawn = (float)currentWave.Duration / totalZebras;
 			spawnTimer = 0;
 
 			if(currentWave.LargeWave) waitTimeLargeWave = timeBeforeLargeWave;
@@ -231,9 +231,9 @@ namespace Quavelia.PoniesVsZebras.Game.Zebras
 				// what is left and the remaining total stays equal to the sum of counts.
 				currentSpawns[data]--;
 				
-				zombiesSpawnedInWave++;
+				zebrasSpawnedInWave++;
 
-				// if we dont need more of that kind of zombies, remove it
+				// if we dont need more of that kind of zebras, remove it
 				if(!(currentSpawns[data] > 0)) currentSpawns.Remove(data);
 			}
 
@@ -259,13 +259,13 @@ namespace Quavelia.PoniesVsZebras.Game.Zebras
 
 		private ZebraData GetProportionalZebra()
 		{
-			// if the current wave is only the last zombie, return default (prevent errors)
-			if(totalZombies -zombiesSpawnedInWave -1 < 0) return null;
+			// if the current wave is only the last zebra, return default (prevent errors)
+			if(totalZebras -zebrasSpawnedInWave -1 < 0) return null;
 
 			// Each type is chosen in proportion to its remaining count: rng falls in
 			// 0..remaining-1 and each type's count is subtracted in turn. With 3 of A and 1 of B
 			// left, rng 0-2 picks A and 3 picks B.
-			var rng = new RandomNumberGenerator().RandiRange(0, totalZombies - zombiesSpawnedInWave - 1);
+			var rng = new RandomNumberGenerator().RandiRange(0, totalZebras - zebrasSpawnedInWave - 1);
 			
 			foreach(var zebra in currentSpawns)
 			{
