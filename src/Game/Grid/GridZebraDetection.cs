@@ -29,21 +29,21 @@ public partial class GridZebraDetection : Node2D
 			AddChild(area);
 			// Copy the loop variable so each lambda reports its own lane.
 			var index = i;
-			area.AreaEntered += (node) => Area_BodyEntered(node, index);
-			area.AreaExited += (node) => Area_BodyExited(node, index);
+			area.AreaEntered += (node) => Area_AreaEntered(node, index);
+			area.AreaExited += (node) => Area_AreaExited(node, index);
 			// Areas are stacked one tile height apart from this node's origin, one per row.
 			area.Position = new Vector2(0, grid2D.TileSize * i);
 		}
 	}
-	private void Area_BodyEntered(Area2D body, int index)
+	private void Area_AreaEntered(Area2D area, int index)
 	{
 		// Areas that are not ZebraInstance still count and add a null entry to the list.
-		levelState.enemiesInLane[index].Add(body as ZebraInstance);
+		levelState.enemiesInLane[index].Add(area as ZebraInstance);
 		levelState.EnemiesCountPerLane[index]++;
 	}
-	private void Area_BodyExited(Area2D body, int index)
+	private void Area_AreaExited(Area2D area, int index)
 	{
-		levelState.enemiesInLane[index].Remove(body as ZebraInstance);
+		levelState.enemiesInLane[index].Remove(area as ZebraInstance);
 		
 		levelState.EnemiesCountPerLane[index]--;
 	}

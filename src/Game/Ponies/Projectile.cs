@@ -11,7 +11,7 @@ public partial class Projectile : Area2D
 
 	public override void _Ready()
 	{
-		AreaEntered += Projectile_BodyEntered;
+		AreaEntered += Projectile_AreaEntered;
 	}
 
 	public override void _Process(double delta)
@@ -19,11 +19,11 @@ public partial class Projectile : Area2D
 		Position += new Vector2((float)delta * speed, 0);
 	}
 
-	private void Projectile_BodyEntered(Node2D body)
+	private void Projectile_AreaEntered(Node2D area)
 	{
 		// Each damaged IHealth area uses up one pierce. Any other area frees the projectile at
 		// once.
-		if (body is IHealth h)
+		if (area is IHealth h)
 		{
 			h.Damage(damage);
 			piercingValue--;

@@ -22,10 +22,10 @@ public partial class PauseMenu : Control
         restartButton.ButtonUp += Restart;
         quitButton.ButtonUp += Quit;
         mainMenubutton.ButtonUp += LoadMainMenu;
-        VisibilityChanged += PauseMenu_Hidden;
+        VisibilityChanged += PauseMenu_VisibilityChanged;
     }
 
-    private void PauseMenu_Hidden()
+    private void PauseMenu_VisibilityChanged()
     {
         if (Visible)
         {
