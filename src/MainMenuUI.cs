@@ -43,8 +43,8 @@ public partial class MainMenuUI : Node
     private void StartButton_ButtonUp()
     {
         loadingScreen.Show();
-        var x = CreateTween();
-        x.TweenInterval(2);
-        x.TweenCallback(Callable.From(() => sceneManager.ChangeToGame()));
+        var tween = CreateTween();
+        tween.TweenInterval(2);
+        tween.TweenCallback(Callable.From(() => sceneManager.ChangeToGame()));
     }
 }

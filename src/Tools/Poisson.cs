@@ -67,10 +67,10 @@ namespace Quavelia.PoniesVsZebras.Tools
                     // Candidates lie in the ring from minDistance to 2 * minDistance around the
                     // picked point.
                     float mag = random.RandfRange(minDistance, minDistance * 2);
-                    var directionNormalized = new Vector2(0.0f, mag);
-                    directionNormalized = RotateVector(directionNormalized);
+                    var direction = new Vector2(0.0f, mag);
+                    direction = RotateVector(direction);
 
-                    next = current + directionNormalized;
+                    next = current + direction;
 
                     GetGridIndex(next, out int xIndex, out int yIndex);
 

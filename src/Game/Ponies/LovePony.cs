@@ -15,14 +15,14 @@ public partial class LovePony : PonyInstance
 
     private void SpawnLove()
     {
-        Node2D hearth = ResourceLoader.Load<PackedScene>(loveDropPrefab.ResourcePath).Instantiate<Node2D>();
+        Node2D drop = ResourceLoader.Load<PackedScene>(loveDropPrefab.ResourcePath).Instantiate<Node2D>();
         // Parent the drop to the root's first child, so it stays put when the pony moves and
         // survives if the pony is freed.
-        GetTree().Root.GetChild(0).AddChild(hearth);
-        hearth.GlobalPosition = this.GlobalPosition;
+        GetTree().Root.GetChild(0).AddChild(drop);
+        drop.GlobalPosition = this.GlobalPosition;
 
-        Tween tween = hearth.CreateTween();
+        Tween tween = drop.CreateTween();
         // AsRelative slides the drop 30 px right of the pony over 0.2 s.
-        tween.TweenProperty(hearth, "position", new Vector2(30f, 0f), 0.2f).AsRelative().SetTrans(Tween.TransitionType.Quad);
+        tween.TweenProperty(drop, "position", new Vector2(30f, 0f), 0.2f).AsRelative().SetTrans(Tween.TransitionType.Quad);
     }
 }
