@@ -21,7 +21,7 @@ namespace Quavelia.PoniesVsZebras.Game
         /// <summary>
         /// Yields a fraction of the meter, for example 30 of 120 gives 0.25.
         /// </summary>
-        public float LovePercentage => (float)loveMeter / (float)maxLoveMeter;
+        public float LovePercentage => (float)loveMeter / maxLoveMeter;
 
         public bool CanWithdraw(int amount)
         {

@@ -38,7 +38,7 @@ namespace Quavelia.PoniesVsZebras.Game.Zebras
 			{
 				// Scales each type's share to about ten figures, rounded up; e.g. 3 of 7 gives
 				// ceil(4.29) = 5.
-				int amount = Mathf.CeilToInt((float)t.Value / (float)total * 10);
+				int amount = Mathf.CeilToInt((float)t.Value / total * 10);
 				for (int i = 0; i < amount; i++)
 				{
 					var zebraInstance = ResourceLoader.Load<PackedScene>(t.Key.Prefab.ResourcePath).Instantiate<ZebraInstance>();
