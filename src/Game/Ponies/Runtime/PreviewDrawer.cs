@@ -92,15 +92,15 @@ public partial class PreviewDrawer : Sprite2D
 		if (selectionData.BulldozeMode)
 		{
 			PonyData data = selectionData.HoveringPony?.data;
-			// With no hovered unit, SetMesh clears the texture and leaves Position unchanged, so
+			// With no hovered unit, SetSprite clears the texture and leaves Position unchanged, so
 			// Vector2.Zero is never applied.
 			Vector2 position = data != null ? selectionData.HoveringPony.Position : Vector2.Zero;
-			SetMesh(data, position);
+			SetSprite(data, position);
 			Position = selectionData.Position;
 			Texture = deletePreviewIcon;
 		}
 		else if (!selectionData.BulldozeMode)
-			SetMesh(selectionData.SelectedPony, selectionData.Position);
+			SetSprite(selectionData.SelectedPony, selectionData.Position);
 	}
 
 	public void UpdateValidState()
@@ -109,7 +109,7 @@ public partial class PreviewDrawer : Sprite2D
 		Modulate = selectionData.Valid ? validColor : invalidColor;
 	}
 
-	private void SetMesh(PonyData data, Vector2 position)
+	private void SetSprite(PonyData data, Vector2 position)
 	{
 		bool valid = data != null;
 		Texture = valid ? data.Sprite : null;
