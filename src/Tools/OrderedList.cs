@@ -19,11 +19,11 @@ namespace Quavelia.PoniesVsZebras.Tools
         /// <summary>
         /// Indexes by position, not by key.
         /// </summary>
-        public T this[int param]
+        public T this[int index]
         {
             get
             {
-                return list[param];
+                return list[index];
             }
         }
 
@@ -65,9 +65,9 @@ namespace Quavelia.PoniesVsZebras.Tools
         /// <summary>
         /// Returns default(T) when no entry has this key.
         /// </summary>
-        public T Get(int value)
+        public T Get(int key)
         {
-            var i = SearchValue(0, list.Count - 1, value, false);
+            var i = SearchValue(0, list.Count - 1, key, false);
 
             if (i == -1)
                 return default;
@@ -89,20 +89,20 @@ namespace Quavelia.PoniesVsZebras.Tools
         /// Recursive binary search over keys[l..r]. When nothing matches, l ends at the insertion
         /// point; for {1,3,5} and 4 that is 2.
         /// </summary>
-        private int SearchValue(int l, int r, int value, bool giveLastIndex)
+        private int SearchValue(int l, int r, int key, bool giveLastIndex)
         {
             if (r >= l)
             {
                 int middle = l + (r - l) / 2;
-                int compare = keys[middle].CompareTo(value);
+                int compare = keys[middle].CompareTo(key);
                 if (compare == 0)
                     return middle;
 
                 if (compare > 0)
-                    return SearchValue(l, middle - 1, value, giveLastIndex);
+                    return SearchValue(l, middle - 1, key, giveLastIndex);
 
                 if (compare < 0)
-                    return SearchValue(middle + 1, r, value, giveLastIndex);
+                    return SearchValue(middle + 1, r, key, giveLastIndex);
             }
 
             return giveLastIndex ? l : -1;
