@@ -48,10 +48,10 @@ public partial class AnnouncerTextUI : Control
 
 		for (int i = 1; i < text.Length; i++)
 		{
-			int p = i;
+			int index = i;
 			// Each following word appears half a second after the previous one.
 			tween.Chain().TweenInterval(0.5);
-			tween.Chain().TweenCallback(Callable.From(() => {label.Text = text[p];}));
+			tween.Chain().TweenCallback(Callable.From(() => {label.Text = text[index];}));
 		}
 		
 		// Not chained, so this hold starts alongside the previous step instead of after it.

@@ -34,14 +34,14 @@ namespace Quavelia.PoniesVsZebras.Game.Zebras
 			List<Vector2> vertices = poisson.SampleRegion();
 
 			int index = 0;
-			foreach (var t in zebras)
+			foreach (var zebra in zebras)
 			{
 				// Scales each type's share to about ten figures, rounded up; e.g. 3 of 7 gives
 				// ceil(4.29) = 5.
-				int amount = Mathf.CeilToInt((float)t.Value / total * 10);
+				int amount = Mathf.CeilToInt((float)zebra.Value / total * 10);
 				for (int i = 0; i < amount; i++)
 				{
-					var zebraInstance = ResourceLoader.Load<PackedScene>(t.Key.Prefab.ResourcePath).Instantiate<ZebraInstance>();
+					var zebraInstance = ResourceLoader.Load<PackedScene>(zebra.Key.Prefab.ResourcePath).Instantiate<ZebraInstance>();
 					AddChild(zebraInstance);
 					zebraInstance.disabled = true;
 					// Samples lie in 0..spread; subtracting half centres the cluster on this node
